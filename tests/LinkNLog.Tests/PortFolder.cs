@@ -36,16 +36,6 @@ namespace LinkNLog.Tests
 				file.Write(data, 0, data.Length);
 		}
 
-		public byte[] Contents(string port)
-		{
-			using (var file = new FileStream(Path.Combine(Folder, port), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-			{
-				var data = new byte[file.Length];
-				file.Read(data, 0, data.Length);
-				return data;
-			}
-		}
-
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("TILINK_PORTS", null);

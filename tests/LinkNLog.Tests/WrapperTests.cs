@@ -8,16 +8,15 @@ namespace LinkNLog.Tests
 	public class WrapperTests
 	{
 		[Theory]
-		[InlineData(ti_stream_types.FFTYPE_SERPST, "COM3")]
-		[InlineData(ti_stream_types.FFTYPE_BLKPST, "COM3")]
-		[InlineData(ti_stream_types.FFTYPE_USBPST, "Silver0")]
-		public void Each_cable_type_reads_and_writes_through_its_port(ti_stream_types cable, string file)
+		[InlineData(ti_stream_types.FFTYPE_SERPST, "COM3", 0x33)]
+		[InlineData(ti_stream_types.FFTYPE_BLKPST, "COM3", 0x33)]
+		[InlineData(ti_stream_types.FFTYPE_USBPST, "Silver0", 0x55)]
+		public void Each_cable_type_reads_and_writes_through_its_port(ti_stream_types cable, string file, byte first)
 		{
 			using (var ports = new PortFolder())
 			{
 				ports.Send("COM3", 0x33);
 				ports.Send("Silver0", 0x55);
-				byte first = ports.Contents(file)[0];
 
 				var link = new ISeqStream(cable, "COM3");
 				link.Read(out byte pv, 1, out int read);
@@ -27,7 +26,7 @@ namespace LinkNLog.Tests
 				Assert.Equal(1, read);
 				Assert.Equal(first, pv);
 				Assert.Equal(1, written);
-				Assert.Equal(new byte[] { first, 0x7E }, ports.Contents(file));
+				Assert.Equal(new byte[] { first, 0x7E }, File.ReadAllBytes(Path.Combine(ports.Folder, file)));
 			}
 		}
 
