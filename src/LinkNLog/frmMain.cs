@@ -303,9 +303,10 @@ namespace LinkNLog
 					link.Read(out ch,1,out cnt);
 
 					// Each byte is shown as the character with the same code, so the log holds raw
-					// bytes, not decoded text.
+					// bytes, not decoded text. BeginInvoke appends it on the UI thread without waiting,
+					// so the Join in a stop or close cannot deadlock on it.
 					if (cnt == 1)
-						txtLog.AppendText(((char)ch).ToString());
+						txtLog.BeginInvoke(new Action<string>(txtLog.AppendText), ((char)ch).ToString());
 				}
 				catch {}
 

@@ -79,9 +79,13 @@ namespace LinkNLog.Tests
 				{
 					var toggle = (Button)form.Controls["btnLogToggle"];
 					Control log = form.Controls["txtLog"];
+					int appendingThread = 0;
+					log.TextChanged += delegate { appendingThread = Thread.CurrentThread.ManagedThreadId; };
 					toggle.PerformClick();
 					Assert.False(Combo(form, "comboCableType").Enabled);
 					WaitFor(() => log.Text == "H\u0081!");
+					// The log box is changed only on the thread that made the form.
+					Assert.Equal(Thread.CurrentThread.ManagedThreadId, appendingThread);
 					ports.Send("COM2", 0x41);
 					WaitFor(() => log.Text == "H\u0081!A");
 
