@@ -126,7 +126,7 @@ namespace LinkNLog
 			this.btnLogToggle.Size = new System.Drawing.Size(88, 23);
 			this.btnLogToggle.TabIndex = 3;
 			this.btnLogToggle.Text = "&Begin Logging";
-			this.btnLogToggle.Click += new System.EventHandler(this.btnTestStuff_Click);
+			this.btnLogToggle.Click += new System.EventHandler(this.btnLogToggle_Click);
 			// 
 			// label1
 			// 
@@ -316,7 +316,7 @@ namespace LinkNLog
 			}
 		}
 
-		private void btnTestStuff_Click(object sender, System.EventArgs e)
+		private void btnLogToggle_Click(object sender, System.EventArgs e)
 		{
 			// Disabled for the whole toggle so a second click cannot start or stop twice.
 			btnLogToggle.Enabled = false;
